@@ -84,6 +84,14 @@ public class PlayerScript : NetworkBehaviour
         {
             PlayerFOV += Time.deltaTime * PlayerFOV;
         }
+        if (PlayerFOV < 0.01f)
+        {
+            PlayerFOV = 0.01f;
+        }
+        if (PlayerFOV >= 90f)
+        {
+            PlayerFOV = 90f;
+        }
         CameraObject.GetComponent<Camera>().fieldOfView = PlayerFOV;
 
         if (PlayerCameraClone != null)
@@ -103,14 +111,6 @@ public class PlayerScript : NetworkBehaviour
         if (Input.GetKeyDown(KeyCode.Period))
         {
             GameManager.GetComponent<GameManager>().GlobalTimeStepMultiplier = GameManager.GetComponent<GameManager>().GlobalTimeStepMultiplier * 10f;
-        }
-        if (PlayerFOV < 0.01f)
-        {
-            PlayerFOV = 0.01f;
-        }
-        if (PlayerFOV >= 90f)
-        {
-            PlayerFOV = 90f;
         }
 
         if (Input.GetKey(KeyCode.W))
