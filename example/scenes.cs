@@ -17,7 +17,7 @@ public static class Scenes
 {
     public const float FrameSeconds = 0.1f;
 
-    // Reads and writes a field as a scene load does, private [SerializeField] fields too.
+    // a field, private [SerializeField] ones too, as a scene load sets them
     public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
     public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
     static FieldInfo Field(object target, string field) => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -38,9 +38,8 @@ public static class Scenes
         scene.Manager.CurrentPlanetsMass = 10f;
         scene.Planet = Make(tag: "Planet");
         // a unit sphere of rings from pole to pole
-        var mesh = new Mesh { vertices = Enumerable.Range(0, 17 * 32).Select(i => Around(MathF.PI * (i / 32) / 16, MathF.PI * (i % 32) / 16)).ToArray() };
-        scene.Planet.AddComponent<MeshFilter>().mesh = mesh;
-        scene.Planet.AddComponent<MeshCollider>().sharedMesh = mesh;
+        scene.Planet.AddComponent<MeshFilter>().mesh = new Mesh { vertices = Enumerable.Range(0, 17 * 32).Select(i => Around(MathF.PI * (i / 32) / 16, MathF.PI * (i % 32) / 16)).ToArray() };
+        scene.Planet.AddComponent<MeshCollider>();
         scene.Planet.AddComponent<MeshRenderer>();
         var edit = scene.Planet.AddComponent<SphereMeshEdit>();
         Set(edit, "PerlinMultipliers", new[] { 1.3f, 8f, 3.7f, 2f, 11.1f, 0.5f });

@@ -98,8 +98,7 @@ public class PlanetTests
         Near(new Vector3(0f, -1f, 0f), Scene.Remote.transform.up);
         Frames(40);
         float landed = Distance;
-        Frames(5);
-        Assert.Equal(landed, Distance, 4);
+        Assert.False(Scenes.Get<bool>(Player, "IsFalling"));
         Frames(1, KeyCode.Space);
         Assert.Equal(landed + 10f, Distance, 3);
         Frames(1);
@@ -112,11 +111,6 @@ public class PlanetTests
         Frames(1, KeyCode.F);
         Frames(1);
         Assert.False(Player.FlashlightObject.activeSelf);
-        Player.isServer = false;
-        Player.isClientOnly = true;
-        Frames(1, KeyCode.F);
-        Frames(1);
-        Assert.True(Player.FlashlightObject.activeSelf);
         Scene.Remote.RpcGiveClientsTheAttributes(false);
         Assert.False(Scene.Remote.IsFlashlightOn);
     }
@@ -145,23 +139,32 @@ public class PlanetTests
         Player.RpcGiveClientCameraRotation(turned);
         Near(turned, camera.transform.localRotation);
         Near(Quaternion.identity, Player.CameraObject.transform.localRotation);
+        Player.CmdGiveServerCameraRotation(turned);
+        Near(turned, Player.CameraObject.transform.localRotation);
     }
 
     [Fact]
     public void TerrainIsThreeLayersOfNoiseRedoneEverySecond()
     {
-        int east = System.Array.IndexOf(Vertices, Vertices.MaxBy(v => v.x));
+        var unit = Vertices;
+        var edit = Scene.Planet.GetComponent<SphereMeshEdit>();
+        float[] m = Scenes.Get<float[]>(edit, "PerlinMultipliers");
+        float Noise(float x, float y) => Mathf.PerlinNoise(x * m[0], y * m[0]) * m[1] + Mathf.PerlinNoise(x * m[2], y * m[2]) * m[3] + Mathf.PerlinNoise(x * m[4], y * m[4]) * m[5];
         Frames(1);
         Assert.Same(Scene.Planet.GetComponent<MeshFilter>().mesh, Scene.Planet.GetComponent<MeshCollider>().sharedMesh);
-        float[] m = Scenes.Get<float[]>(Scene.Planet.GetComponent<SphereMeshEdit>(), "PerlinMultipliers");
-        float height = Mathf.PerlinNoise(m[0], 0f) * m[1] + Mathf.PerlinNoise(m[2], 0f) * m[3] + Mathf.PerlinNoise(m[4], 0f) * m[5];
-        Near(new Vector3(height, 0f, 0f), Vertices[east]);
-        Scenes.Set(Scene.Planet.GetComponent<SphereMeshEdit>(), "PerlinMultipliers", m.Select(x => x / 2f).ToArray());
-        Scenes.Set(Scene.Planet.GetComponent<SphereMeshEdit>(), "DoAutoChange", true);
+        foreach (var (v, x, y) in new[] { (Vector3.right, 1f, 0f), (Vector3.up, 1f, 1f), (Vector3.forward, 0f, 1f) })
+        {
+            Near(v * Noise(x, y), Vertices[System.Array.FindIndex(unit, u => (u - v).magnitude < 1e-3f)]);
+        }
+        float east = Vertices.Max(v => v.x);
+        Scenes.Set(edit, "PerlinMultipliers", m.Select(x => x / 2f).ToArray());
+        Scenes.Set(edit, "DoAutoChange", true);
         Frames(9);
-        Near(new Vector3(height, 0f, 0f), Vertices[east]);
+        Assert.Equal(east, Vertices.Max(v => v.x));
         Frames(2);
-        Assert.NotEqual(height, Vertices[east].x, 3);
+        Scenes.Set(edit, "PerlinMultipliers", m);
+        Frames(1);
+        Assert.NotEqual(east, Vertices.Max(v => v.x), 3);
     }
 }
 

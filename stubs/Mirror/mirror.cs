@@ -1,6 +1,5 @@
-// Plain stand-in for the Mirror networking layer, which can't be had here. There is no network:
-// a Command or a ClientRpc runs where it is called, as on a host that is server and client at once,
-// and whoever builds the scene sets isLocalPlayer, isServer and isClientOnly.
+// Plain stand-in for the Mirror networking layer, which can't be had here. No network: a Command or a
+// ClientRpc runs where it is called, as on a host; the scene sets isLocalPlayer, isServer and isClientOnly.
 using System;
 using UnityEngine;
 

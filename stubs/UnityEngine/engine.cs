@@ -17,7 +17,7 @@ public static class Engine
         Time.timeScale = 1f;
     }
 
-    // A frame of these seconds with these keys held: Start once, then Update, on every script of every active object.
+    // Start once, then Update, on every script of every active object
     public static void Frame(float seconds, float mouseX, float mouseY, params KeyCode[] keys)
     {
         Input.Last = Input.Held;
@@ -117,7 +117,7 @@ public class Transform : Component
     public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
     public void Translate(Vector3 translation) => position = position + rotation * translation;
 
-    // Keeps the world position and rotation, as the engine does.
+    // keeps the world position and rotation
     public void SetParent(Transform parent)
     {
         var worldPosition = position;
@@ -139,7 +139,7 @@ public class AudioListener : Behaviour
 
 public class CharacterController : Component
 {
-    // A move that would end inside a mesh collider (bounded by its farthest vertex) is not made, and the mover collides.
+    // a move ending inside a mesh collider (its farthest vertex bounds it) is not made: the mover collides
     public void Move(Vector3 motion)
     {
         var target = transform.position + motion;
@@ -164,7 +164,8 @@ public class Collision
 
 public class Mesh
 {
-    public Vector3[] vertices = new Vector3[0];
+    Vector3[] Vertices;
+    public Vector3[] vertices { get => (Vector3[])Vertices.Clone(); set => Vertices = (Vector3[])value.Clone(); }
 
     // Nothing is rendered: normals and bounds serve nothing.
     public void RecalculateNormals()

@@ -65,7 +65,7 @@ public struct Quaternion
         var q = new Num.Quaternion(Num.Vector3.Cross(f, t), 1f + Num.Vector3.Dot(f, t));
         if (q.W < 1e-6f)
         {
-            // opposite directions: half a turn about any axis across them
+            // opposite: half a turn about an axis across them
             q = new Num.Quaternion(Num.Vector3.Cross(f, MathF.Abs(f.X) < 0.9f ? Num.Vector3.UnitX : Num.Vector3.UnitY), 0f);
         }
         return new Quaternion(Num.Quaternion.Normalize(q));
