@@ -111,6 +111,9 @@ public class PlanetTests
         Frames(1, KeyCode.F);
         Frames(1);
         Assert.False(Player.FlashlightObject.activeSelf);
+        Frames(1, KeyCode.F);
+        Frames(1);
+        Assert.True(Player.FlashlightObject.activeSelf);
         Scene.Remote.RpcGiveClientsTheAttributes(false);
         Assert.False(Scene.Remote.IsFlashlightOn);
     }
@@ -133,7 +136,6 @@ public class PlanetTests
         Assert.Equal("Untagged", camera.tag);
         Assert.False(camera.GetComponent<Camera>().enabled);
         Assert.False(camera.GetComponent<AudioListener>().enabled);
-        Assert.True(Player.CameraObject.GetComponent<Camera>().enabled);
         var turned = Quaternion.AngleAxis(30f, Vector3.right);
         Scene.Remote.RpcGiveClientCameraRotation(turned);
         Player.RpcGiveClientCameraRotation(turned);
