@@ -53,7 +53,7 @@ public static class Program
     {
         var player = scene.Player;
         var remote = scene.Remote.CameraObject;
-        return $"position {player.transform.position} fov {player.CameraObject.GetComponent<Camera>().fieldOfView:F2} clone fov {scene.CameraClone.GetComponent<Camera>().fieldOfView:F2}"
+        return $"position {player.transform.position} look {player.CameraObject.transform.forward} fov {player.CameraObject.GetComponent<Camera>().fieldOfView:F2} clone fov {scene.CameraClone.GetComponent<Camera>().fieldOfView:F2}"
             + $" flashlight {player.FlashlightObject.activeSelf} cursor {Cursor.lockState} planet {scene.Manager.CurrentPlanetNumber} material {scene.Planet.GetComponent<MeshRenderer>().material?.name}"
             + $" time x{scene.Manager.GlobalTimeStepMultiplier:G3} remote camera {remote.tag} enabled {remote.GetComponent<Camera>().enabled}";
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static PlanetTests;
 
-// The engine's state is static: every test builds its own scene, one test at a time.
+// The engine's state is static: one test at a time, each from a fresh scene.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class PlanetTests

@@ -167,7 +167,7 @@ public class Mesh
     Vector3[] Vertices;
     public Vector3[] vertices { get => (Vector3[])Vertices.Clone(); set => Vertices = (Vector3[])value.Clone(); }
 
-    // Nothing is rendered: normals and bounds serve nothing.
+    // nothing is rendered
     public void RecalculateNormals()
     {
     }
