@@ -95,7 +95,7 @@ public class PlanetTests
     {
         Frames(1);
         Assert.Equal(15f - 10f / 15f, Distance, 3);
-        Near(new Vector3(0f, -1f, 0f), Scene.Remote.transform.up);
+        Near(new Vector3(0f, -1f, 0f), Scene.Remote.transform.rotation * Vector3.up);
         Frames(40);
         float landed = Distance;
         Assert.False(Scenes.Get<bool>(Player, "IsFalling"));

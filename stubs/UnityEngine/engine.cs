@@ -108,7 +108,6 @@ public class Transform : Component
 
     public Vector3 up
     {
-        get => rotation * Vector3.up;
         set => rotation = Quaternion.FromToRotation(Vector3.up, value);
     }
 
