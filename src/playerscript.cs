@@ -189,7 +189,7 @@ public class PlayerScript : NetworkBehaviour
 
         if (IsFalling == true)
         {
-            GetComponent<CharacterController>().Move(TowardsGravityCenter);
+            GetComponent<CharacterController>().Move(TowardsGravityCenter * Time.deltaTime);
         }
     }
 

@@ -51,7 +51,7 @@ public class SubmarineScript : NetworkBehaviour
 
     private void Start()
     {
-
+        IsControllingSub = isServer;
     }
 
     private void SubControls()

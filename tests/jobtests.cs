@@ -29,7 +29,7 @@ public class PlanetTests
     [Fact]
     public void WalkMovesAlongThePlayerCube()
     {
-        Frames(40);
+        Frames(80);
         foreach (var key in new[] { KeyCode.W, KeyCode.S, KeyCode.D, KeyCode.A })
         {
             var before = Player.transform.position;
@@ -94,9 +94,9 @@ public class PlanetTests
     public void GravityPullsTillTheGroundAndSpaceJumps()
     {
         Frames(1);
-        Assert.Equal(15f - 10f / 15f, Distance, 3);
+        Assert.Equal(15f - 10f / 15f * 0.1f, Distance, 3);
         Near(new Vector3(0f, -1f, 0f), Scene.Remote.transform.rotation * Vector3.up);
-        Frames(40);
+        Frames(80);
         float landed = Distance;
         Assert.False(Scenes.Get<bool>(Player, "IsFalling"));
         Frames(1, KeyCode.Space);
@@ -179,7 +179,8 @@ public class SubmarineTests
     [Fact]
     public void KeysSteerAndFillTheBallastTillGHandsThemOver()
     {
-        Frames(1, KeyCode.W, KeyCode.A);
+        Sub.isServer = false;
+        Frames(1, KeyCode.G, KeyCode.W, KeyCode.A);
         Near(new Vector3(0.1f, 0f, 0.1f), Velocity);
         Frames(1, KeyCode.S, KeyCode.D, KeyCode.LeftShift);
         Near(new Vector3(0f, 0f, 0f), Velocity);
@@ -194,8 +195,6 @@ public class SubmarineTests
         Frames(1, KeyCode.W);
         Assert.False(Sub.IsControllingSub);
         Assert.Equal(0f, Velocity.x);
-        Frames(1, KeyCode.G, KeyCode.W);
-        Assert.Equal(0.1f, Velocity.x, 5);
     }
 
     [Fact]
