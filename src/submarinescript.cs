@@ -159,7 +159,7 @@ public class SubmarineScript : NetworkBehaviour
         }
 
         SubmarinePressureKpa = StartingAtmosphericPressureKpa + (Depth * 9.999997f);
-        SubmarinePressureAtm = (SubmarinePressureKpa / 101.325f);
+        SubmarinePressureAtm = (SubmarinePressureKpa / StartingAtmosphericPressureKpa);
 
 
 
